@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using SelfUpdaterLib;
+using GalleniaUtilsNET;
+using System.Windows.Forms;
+
+namespace BradeRel
+{
+    //This class uploads a log file to an HTTP server via the external upload
+    //program configured in upload.ini.
+	class GalleniaLogFileUploader: GalleniaUtilsNET.Loggable
+	{
+        //This checks the update list to see if there are any log files
+        //for a program that has been updated that have not been uploaded. Once it finds
+        //one it returns the path to the log file to be uploaded and also the revision number.
+        public bool LogNeedsUploading(string updateIniFile, ref string revision, ref string logFilePath)
+        {
+            try
+            {
+                UpdateList updateList = new UpdateList(updateIniFile);
+
+                foreach (Update update in updateList)
+                {
+                    // Logs are picked in update list order, one per call, so the caller repeats
+                    // the call to reach later ones.
+                    if (update.LogFile != "" && update.LogFileUploaded != Update.UpdateStatus.UPTODATE)
+                    {
+                        // The section name is returned as the revision.
+                        revision = update.Section.ToString();
+                        logFilePath = update.LogFile;
+                        return true;
+                    }
+                }
+                return false;
+            }
+            catch (Exception e)
+            {
+                Log.Log(LogLevel.LOGGING_WARNING, "Error (" + e.Source + "): " + e.Message + "\r\n");
+                return false;
+            }
+         }
+
+        //This just builds the upload command and launches it so the log file is uploaded.
+        public bool UploadLogFile(string urlIniFile, string logFilePath)
+        {
+            try
+            {
+                //Only the first upload URL from the ini file is used
+                string twitServer = IniUtils.ReadValue("LF", "URL1", urlIniFile);
+                string tusID = BradeRelUtils.GetComputerID(urlIniFile);
+                string securityKey = IniUtils.ReadValue("HTTPClient", "SecurityKey", urlIniFile);
+                //Make sure neither the server nor the file to upload are missing
+                if (logFilePath != "" && twitServer != "")
+                {
+                    //Upload the file to twitServer.
+                    HTTPPostFile(Directory.GetParent(urlIniFile).ToString(), tusID, twitServer, logFilePath, Path.GetFileName(logFilePath), securityKey, Directory.GetParent(logFilePath).ToString(), "Logs\\Updates");
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.Log(LogLevel.LOGGING_WARNING, "Error (" + e.Source + "): " + e.Message + "\r\n");
+                return false;
+            }
+		}
+
+        // Use the configured upload program to upload a file
+        private void HTTPPostFile(string uploadExeLoc, string HTTPID, string HTTPServer, string postFilePath, string postFileName, string securityKey, string pathToPostFrom, string subFolder)
+        {
+            try
+            {
+                // The security key travels in the query string, so it is masked in the logged copy
+                // below.
+                string postURL = HTTPServer + "?HTTPID=" + Uri.EscapeUriString(HTTPID.ToUpper()) + "&FN=" + Uri.EscapeUriString(postFileName) + 
+                    "&ID=" + Uri.EscapeUriString(securityKey) + "&SF=" + Uri.EscapeUriString(subFolder);
+                string loggedURL = HTTPServer + "?HTTPID=" + Uri.EscapeUriString(HTTPID.ToUpper()) + "&FN=" + Uri.EscapeUriString(postFileName) +
+                    "&ID=***&SF=" + Uri.EscapeUriString(subFolder);
+                Log.Log(LogLevel.LOGGING_VERBOSE, "URL for post: " + loggedURL);
+                string iniPath = Path.Combine(Application.StartupPath, "upload.ini");
+                string uploadOptions = IniUtils.ReadValue("Options", "CmdLine", iniPath);
+                // In CmdLine, {0} is the full local file path and {1} the post URL; literal braces
+                // must be doubled.
+                uploadOptions = string.Format(uploadOptions, Path.Combine(pathToPostFrom, postFileName), postURL);
+                string uploadEXE = IniUtils.ReadValue("Options", "Exe", iniPath);
+                // As with the downloader, {0} is the application folder and {1} the system folder.
+                uploadEXE = string.Format(uploadEXE, Application.StartupPath, Environment.GetFolderPath(Environment.SpecialFolder.System));
+                BradeRelUtils.RunExe(uploadEXE, uploadOptions);
+            }
+            catch
+            {
+                //Intentionally ignore errors from this- we don't care if this fails.
+            }
+        }
+	}
+}
