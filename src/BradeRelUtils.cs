@@ -101,6 +101,40 @@ namespace BradeRel
       }
 
       /// <summary>
+      /// The URL of a required update's file on the tryNum-th (from 0) of the given mirrors that
+      /// are set, taken in turn: mirror/Product/requiredUpdate/fileName.
+      /// </summary>
+      public static string GetRequiredUpdateURL(string[] urls, string urlIniFile, string requiredUpdate, string fileName, int tryNum)
+      {
+         string[] mirrors = Array.FindAll(urls, url => url != null);
+         return mirrors[tryNum % mirrors.Length].TrimEnd("/".ToCharArray()) + "/"
+            + IniUtils.ReadValue("SelfUpdate", "Product", urlIniFile) + "/" + requiredUpdate + "/" + fileName;
+      }
+
+      /// <summary>
+      /// Downloads with GalleniaFileDownloader, up to NUM_DOWNLOAD_RETRIES tries; urlForTry gives
+      /// the URL of each try (from 0), so that each can go to the next mirror.
+      /// </summary>
+      public static bool DownloadWithRetries(Func<int, string> urlForTry, string urlIniFile, string targetFilePath)
+      {
+         try
+         {
+            GalleniaFileDownloader downloader = new GalleniaFileDownloader();
+            for (int tryNum = 0; tryNum < Constants.NUM_DOWNLOAD_RETRIES; tryNum++)
+            {
+               if (downloader.DownloadFile(urlForTry(tryNum), urlIniFile, targetFilePath))
+                  return true;
+            }
+            Log.Log(LogLevel.LOGGING_ERROR, "Could not download " + targetFilePath + "\r\n");
+         }
+         catch (Exception ex)
+         {
+            Log.Log(LogLevel.Critical, "Error (" + ex.Source + "): " + ex.Message + "\r\n");
+         }
+         return false;
+      }
+
+      /// <summary>
       /// Builds Product/Major/Minor/..., e.g. version "5.2", revision 14 for PDS gives
       /// "P/5/2/14/14pkg.ini". A version without a dot throws and yields "".
       /// </summary>

@@ -2,7 +2,7 @@ using System;
 using SelfUpdaterLib;
 using System.IO;
 using System.Text;
-using GalleniaUtilsNET;
+using VnlUtilsNET;
 using System.Windows.Forms;
 
 namespace BradeRel
@@ -10,7 +10,7 @@ namespace BradeRel
     //This class downloads a file by running the external downloader configured in download.ini.
     //The file is only downloaded; installing it is left to an administrator.
 
-    class GalleniaFileDownloader: GalleniaUtilsNET.Loggable 
+    class GalleniaFileDownloader: VnlUtilsNET.Loggable 
     {
         /// <summary>
         /// Returns false rather than throwing on any failure; urlIniFile is not read here.

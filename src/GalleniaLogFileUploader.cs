@@ -1,14 +1,14 @@
 using System;
 using System.IO;
 using SelfUpdaterLib;
-using GalleniaUtilsNET;
+using VnlUtilsNET;
 using System.Windows.Forms;
 
 namespace BradeRel
 {
     //This class uploads a log file to an HTTP server via the external upload
     //program configured in upload.ini.
-	class GalleniaLogFileUploader: GalleniaUtilsNET.Loggable
+	class GalleniaLogFileUploader: VnlUtilsNET.Loggable
 	{
         //This checks the update list to see if there are any log files
         //for a program that has been updated that have not been uploaded. Once it finds

@@ -278,7 +278,7 @@ namespace BradeRel
             Log.Log(LogLevel.Info, "Checking for log files to upload...\r\n");
             string selfUpdateIniFile = Environment.GetCommandLineArgs()[3];
             string self_updates_log_file = Environment.GetCommandLineArgs()[2];
-            VnlLogFileUploader lfu = new VnlLogFileUploader();
+            GalleniaLogFileUploader lfu = new GalleniaLogFileUploader();
             string revision = "";
             string VS_Log_file = "";
             if (lfu.LogNeedsUploading(self_updates_log_file, ref revision, ref VS_Log_file))
