@@ -22,8 +22,8 @@ namespace BradeRel
                 foreach (Update update in updateList)
                 {
                     // Logs are picked in update list order, one per call, so the caller repeats
-                    // the call to reach later ones.
-                    if (update.LogFile != "" && update.LogFileUploaded != Update.UpdateStatus.UPTODATE)
+                    // the call to reach later ones; a log already uploaded Successful is passed over.
+                    if (update.LogFile != "" && update.LogFileUploaded != Update.UpdateStatus.Successful)
                     {
                         // The section name is returned as the revision.
                         revision = update.Section.ToString();

@@ -141,9 +141,8 @@ namespace BradeRel
                         else
                         {
                            u.Downloaded = Update.UpdateStatus.Successful;
-                           // Uses the revision overload with -111, so the pid path is built from
-                           // revision -111 rather than from strVersion.
-                           u.PidFile = BradeRelUtils.GetPkgPidFile(pkgBaseOutputPath, -111, selfUpdateIniFile);
+                           // The pid file is taken from the update's own folder, as on a download.
+                           u.PidFile = BradeRelUtils.GetPkgPidFile(pkgBaseOutputPath, strVersion);
                         }
                      }
                   }
@@ -158,8 +157,8 @@ namespace BradeRel
       }
 
       /// <summary>
-      /// Rewrites the RequiredUpdates value without the given entry, joined with commas whatever
-      /// the original separators were. Every matching copy is removed.
+      /// Rewrites the RequiredUpdates value without the given entry and without empty entries,
+      /// joined with commas whatever the original separators were. Every matching copy is removed.
       /// </summary>
       private static void RemoveRequiredUpdateFromSettings(string requiredUpdate, string iniFile)
       {
@@ -173,7 +172,7 @@ namespace BradeRel
          string[] targetList = requiredUpdates.Split(",;".ToCharArray());
          foreach (string update in targetList)
          {
-            if (update != requiredUpdate)
+            if (update.Length > 0 && update != requiredUpdate)
             {
                if (allowance > 0)
                   newRequiredUpdates += ",";
