@@ -283,11 +283,14 @@ namespace BradeRel
             string pkgInstallDir = Path.Combine(GetPkgBaseOutputPath(),
                GetAppendURLString(urlIniFile, false, false, true, false, revisionNum, "\\"));
             // Find the *.pid file in the installer directory:
-            foreach (string file in Directory.GetFiles(pkgInstallDir))
+            if (Directory.Exists(pkgInstallDir))
             {
-               if (file.EndsWith(".pid"))
+               foreach (string file in Directory.GetFiles(pkgInstallDir))
                {
-                  return file;
+                  if (file.EndsWith(".pid"))
+                  {
+                     return file;
+                  }
                }
             }
             pidFile = Path.Combine(Path.Combine(GetPkgBaseOutputPath(), GetAppendURLString(urlIniFile, false, false, true, false, revisionNum, "\\")), revisionNum + ".pid");
@@ -395,22 +398,27 @@ namespace BradeRel
 
       /// <summary>
       /// Blocks until the child exits; no window is shown and start failures are only logged.
+      /// True when the child started and exited with 0.
       /// </summary>
-      public static void RunExe(string file, string arg)
+      public static bool RunExe(string file, string arg)
       {
          try
          {
-            Process p = new Process();
-            p.StartInfo.FileName = file;
-            p.StartInfo.Arguments = arg;
-            p.StartInfo.UseShellExecute = false;
-            p.StartInfo.CreateNoWindow = true;
-            p.Start();
-            p.WaitForExit();
+            using (Process p = new Process())
+            {
+               p.StartInfo.FileName = file;
+               p.StartInfo.Arguments = arg;
+               p.StartInfo.UseShellExecute = false;
+               p.StartInfo.CreateNoWindow = true;
+               p.Start();
+               p.WaitForExit();
+               return p.ExitCode == 0;
+            }
          }
          catch (Exception ex)
          {
             Log.Log(LogLevel.Critical, "Error (" + ex.Source + "): " + ex.Message + "\r\n");
+            return false;
          }
       }
    }

@@ -38,8 +38,9 @@ namespace BradeRel
                         //Backup the file we are updating
                         Log.Log(LogLevel.LOGGING_VERBOSE, "DownloadFile - backing up " + targetFilePath + "\r\n");
                         // Backup happens only when the folder already existed; a newly created
-                        // folder cannot hold an old copy.
-                        File.Copy(targetFilePath, BradeRelUtils.GetBackupName(targetFilePath));
+                        // folder cannot hold an old copy. The file is moved aside, so that only a
+                        // new download passes the check below.
+                        File.Move(targetFilePath, BradeRelUtils.GetBackupName(targetFilePath));
                     }
                     //Build the command to run the downloader
                     string iniPath = Path.Combine(Application.StartupPath, "download.ini");

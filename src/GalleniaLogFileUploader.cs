@@ -53,9 +53,9 @@ namespace BradeRel
                 if (logFilePath != "" && twitServer != "")
                 {
                     //Upload the file to twitServer.
-                    HTTPPostFile(Directory.GetParent(urlIniFile).ToString(), tusID, twitServer, logFilePath, Path.GetFileName(logFilePath), securityKey, Directory.GetParent(logFilePath).ToString(), "Logs\\Updates");
+                    return HTTPPostFile(Directory.GetParent(urlIniFile).ToString(), tusID, twitServer, logFilePath, Path.GetFileName(logFilePath), securityKey, Directory.GetParent(logFilePath).ToString(), "Logs\\Updates");
                 }
-                return true;
+                return false;
             }
             catch (Exception e)
             {
@@ -65,16 +65,16 @@ namespace BradeRel
 		}
 
         // Use the configured upload program to upload a file
-        private void HTTPPostFile(string uploadExeLoc, string HTTPID, string HTTPServer, string postFilePath, string postFileName, string securityKey, string pathToPostFrom, string subFolder)
+        private bool HTTPPostFile(string uploadExeLoc, string HTTPID, string HTTPServer, string postFilePath, string postFileName, string securityKey, string pathToPostFrom, string subFolder)
         {
             try
             {
                 // The security key travels in the query string, so it is masked in the logged copy
                 // below.
-                string postURL = HTTPServer + "?HTTPID=" + Uri.EscapeUriString(HTTPID.ToUpper()) + "&FN=" + Uri.EscapeUriString(postFileName) + 
-                    "&ID=" + Uri.EscapeUriString(securityKey) + "&SF=" + Uri.EscapeUriString(subFolder);
-                string loggedURL = HTTPServer + "?HTTPID=" + Uri.EscapeUriString(HTTPID.ToUpper()) + "&FN=" + Uri.EscapeUriString(postFileName) +
-                    "&ID=***&SF=" + Uri.EscapeUriString(subFolder);
+                string postURL = HTTPServer + "?HTTPID=" + Uri.EscapeDataString(HTTPID.ToUpper()) + "&FN=" + Uri.EscapeDataString(postFileName) + 
+                    "&ID=" + Uri.EscapeDataString(securityKey) + "&SF=" + Uri.EscapeDataString(subFolder);
+                string loggedURL = HTTPServer + "?HTTPID=" + Uri.EscapeDataString(HTTPID.ToUpper()) + "&FN=" + Uri.EscapeDataString(postFileName) +
+                    "&ID=***&SF=" + Uri.EscapeDataString(subFolder);
                 Log.Log(LogLevel.LOGGING_VERBOSE, "URL for post: " + loggedURL);
                 string iniPath = Path.Combine(Application.StartupPath, "upload.ini");
                 string uploadOptions = IniUtils.ReadValue("Options", "CmdLine", iniPath);
@@ -84,11 +84,11 @@ namespace BradeRel
                 string uploadEXE = IniUtils.ReadValue("Options", "Exe", iniPath);
                 // As with the downloader, {0} is the application folder and {1} the system folder.
                 uploadEXE = string.Format(uploadEXE, Application.StartupPath, Environment.GetFolderPath(Environment.SpecialFolder.System));
-                BradeRelUtils.RunExe(uploadEXE, uploadOptions);
+                return BradeRelUtils.RunExe(uploadEXE, uploadOptions);
             }
             catch
             {
-                //Intentionally ignore errors from this- we don't care if this fails.
+                return false;
             }
         }
 	}

@@ -32,7 +32,7 @@ namespace BradeRel
                Constants.URL_INI_KEY_MAX_REVISION, defaultTxt));
             string[] excluded = IniUtils.ReadValue(Constants.URL_INI_SECTION_SELF_UPDATE,
                Constants.URL_INI_KEY_EXCLUDE_REVISIONS, defaultTxt).Split(Constants.EXCL_DELIM.ToCharArray());
-            // The downloader takes any file that exists as downloaded, so no copy is kept for the next run.
+            // No copy is kept, so that the next run does not back it up.
             File.Delete(defaultTxt);
             int currentRevision = BradeRelUtils.IfNullI(IniUtils.ReadValue(Constants.URL_INI_SECTION_SELF_UPDATE,
                Constants.URL_INI_KEY_CURRENT_REVISION, urlIniFile));

@@ -69,8 +69,7 @@ namespace BradeRel
             {
                string fileName = IniUtils.ReadValue(Constants.PKG_INI_SECTION_FILES, Constants.PKG_INI_KEY_SRC_FILE + i, pkgDefIni);
                string targetFile = Path.Combine(pkgFolder, fileName);
-               // The downloader takes any file that exists as downloaded, so a copy of the wrong
-               // size goes first.
+               // A copy of the wrong size goes first, rather than being kept as a backup.
                if (File.Exists(targetFile))
                   File.Delete(targetFile);
                allArrived &= BradeRelUtils.DownloadWithRetries(tryNum => fileURL(fileName, tryNum), urlIniFile, targetFile)

@@ -44,9 +44,11 @@ namespace BradeRel.Tests
       public void DownloadsTheAvailableRevisions()
       {
          string served = Path.Combine(stub.Folder, "D", "5", "2");
-         Helpers.WriteFile(Path.Combine(served, "gver", "default.txt"), "[SelfUpdate]\nMaxRevision=15\nExcludeRevisions=14\n");
+         Helpers.WriteFile(Path.Combine(served, "gver", "default.txt"), "[SelfUpdate]\nMaxRevision=16\nExcludeRevisions=14\n");
          foreach (string rev in new[] { "13", "14", "15" })
             Helpers.Package(Path.Combine(served, rev), rev + "pkg.ini", "app.bin", rev + ".pid");
+         // A package that lists no files makes no folder: its pid file is still named.
+         Helpers.Package(Path.Combine(served, "16"), "16pkg.ini");
          string ini = Helpers.SelfUpdateIni(app, "D", stub.Url, "");
 
          Helpers.RunBradeRel("d", updatesLog, ini);
@@ -56,6 +58,7 @@ namespace BradeRel.Tests
          Assert.False(Directory.Exists(Path.Combine(app, "5", "2", "14")));
          AssertDownloaded(updatesLog, "5.2.13", "13.pid");
          AssertDownloaded(updatesLog, "5.2.15", "15.pid");
+         AssertDownloaded(updatesLog, "5.2.16", "16.pid");
          Assert.Null(UpdateList.GetUpdate("5.2.14", updatesLog));
       }
 
@@ -82,6 +85,8 @@ namespace BradeRel.Tests
          foreach (string name in new[] { "A", "B" })
             Helpers.Package(Path.Combine(stub.Folder, "R", name), "pkg.ini", "setup.bin", name + ".pid");
          string ini = Helpers.SelfUpdateIni(app, "R", stub.Url, "[SelfUpdate]\nRequiredUpdates=A;;B;C");
+         // C is not served; its definition and files left from an earlier run don't make it downloaded.
+         Helpers.Package(Path.Combine(app, "C"), "pkg.ini", "C.pid");
 
          Helpers.RunBradeRel("r", updatesLog, ini);
 
@@ -89,6 +94,7 @@ namespace BradeRel.Tests
          Assert.Equal("setup.bin", File.ReadAllText(Path.Combine(app, "B", "setup.bin")));
          AssertDownloaded(updatesLog, "A", "A.pid");
          AssertDownloaded(updatesLog, "B", "B.pid");
+         Assert.NotEqual(Update.UpdateStatus.Successful, UpdateList.GetUpdate("C", updatesLog).Downloaded);
          Assert.Equal("C", IniUtils.ReadValue("SelfUpdate", "RequiredUpdates", ini));
          Assert.Equal("5.2", IniUtils.ReadValue("Application", "Version", ini));
       }
@@ -103,6 +109,10 @@ namespace BradeRel.Tests
             Helpers.WriteFile(Path.Combine(app, "Logs", name + ".log"), name + " log");
             new Update(name, updatesLog).LogFile = Path.Combine(app, "Logs", name + ".log");
          }
+
+         // A log server that can't be reached leaves the log to be uploaded on the next run.
+         Helpers.RunBradeRel("u", updatesLog, Helpers.SelfUpdateIni(Helpers.NewFolder(), "U", stub.Url, "[LF]\nURL1=http://127.0.0.1:1/upload"));
+         Assert.Equal(Update.UpdateStatus.Failed, UpdateList.GetUpdate("first", updatesLog).LogFileUploaded);
 
          Helpers.RunBradeRel("u", updatesLog, ini);
          Assert.Equal("first log", File.ReadAllText(Path.Combine(uploaded, "first.log")));
