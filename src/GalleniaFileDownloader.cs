@@ -44,18 +44,18 @@ namespace BradeRel
                     }
                     //Build the command to run the downloader
                     string iniPath = Path.Combine(Application.StartupPath, "download.ini");
-                    string wGetOptions = IniUtils.ReadValue("Options", "CmdLine", iniPath);
+                    string downloadOptions = IniUtils.ReadValue("Options", "CmdLine", iniPath);
                     // CmdLine is a format string: {0} becomes the target path and {1} the escaped
                     // URL, so a template without those placeholders drops them and braces in it
                     // must be doubled.
-                    wGetOptions = string.Format(wGetOptions, targetFilePath, EscapeUrlForCommandLine(fileURL));
-                    string wGetFileEXE = IniUtils.ReadValue("Options", "Exe", iniPath);
+                    downloadOptions = string.Format(downloadOptions, targetFilePath, EscapeUrlForCommandLine(fileURL));
+                    string downloadEXE = IniUtils.ReadValue("Options", "Exe", iniPath);
                     // In Exe, {0} is the application folder and {1} the Windows system folder,
                     // letting the ini point at a downloader in either place.
-                    wGetFileEXE = string.Format(wGetFileEXE, Application.StartupPath, Environment.GetFolderPath(Environment.SpecialFolder.System));
+                    downloadEXE = string.Format(downloadEXE, Application.StartupPath, Environment.GetFolderPath(Environment.SpecialFolder.System));
 
                     //Run the downloader to download the file
-                    BradeRelUtils.RunExe(wGetFileEXE, wGetOptions);
+                    BradeRelUtils.RunExe(downloadEXE, downloadOptions);
 
                     //Verify the file is downloaded
                     if (VerifyFileDownloaded(targetFilePath))

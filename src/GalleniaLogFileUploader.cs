@@ -46,14 +46,14 @@ namespace BradeRel
             try
             {
                 //Only the first upload URL from the ini file is used
-                string twitServer = IniUtils.ReadValue("LF", "URL1", urlIniFile);
-                string tusID = BradeRelUtils.GetComputerID(urlIniFile);
+                string logFileServer = IniUtils.ReadValue("LF", "URL1", urlIniFile);
+                string httpID = BradeRelUtils.GetComputerID(urlIniFile);
                 string securityKey = IniUtils.ReadValue("HTTPClient", "SecurityKey", urlIniFile);
                 //Make sure neither the server nor the file to upload are missing
-                if (logFilePath != "" && twitServer != "")
+                if (logFilePath != "" && logFileServer != "")
                 {
-                    //Upload the file to twitServer.
-                    return HTTPPostFile(Directory.GetParent(urlIniFile).ToString(), tusID, twitServer, logFilePath, Path.GetFileName(logFilePath), securityKey, Directory.GetParent(logFilePath).ToString(), "Logs\\Updates");
+                    //Upload the file to logFileServer.
+                    return HTTPPostFile(Directory.GetParent(urlIniFile).ToString(), httpID, logFileServer, logFilePath, Path.GetFileName(logFilePath), securityKey, Directory.GetParent(logFilePath).ToString(), "Logs\\Updates");
                 }
                 return false;
             }

@@ -166,7 +166,7 @@ namespace BradeRel
          string newRequiredUpdates = string.Empty;
          // Counts entries already written so a comma goes only between entries, never before the
          // first.
-         int allowance = 0;
+         int entriesWritten = 0;
          string requiredUpdates =
             IniUtils.ReadValue("SelfUpdate", "RequiredUpdates", iniFile);
          string[] targetList = requiredUpdates.Split(",;".ToCharArray());
@@ -174,10 +174,10 @@ namespace BradeRel
          {
             if (update.Length > 0 && update != requiredUpdate)
             {
-               if (allowance > 0)
+               if (entriesWritten > 0)
                   newRequiredUpdates += ",";
                newRequiredUpdates += update;
-               allowance++;
+               entriesWritten++;
             }
          }
          IniUtils.WriteValue("SelfUpdate", "RequiredUpdates", newRequiredUpdates, iniFile);
@@ -279,13 +279,13 @@ namespace BradeRel
             string self_updates_log_file = Environment.GetCommandLineArgs()[2];
             GalleniaLogFileUploader lfu = new GalleniaLogFileUploader();
             string revision = "";
-            string VS_Log_file = "";
-            if (lfu.LogNeedsUploading(self_updates_log_file, ref revision, ref VS_Log_file))
+            string logFilePath = "";
+            if (lfu.LogNeedsUploading(self_updates_log_file, ref revision, ref logFilePath))
             {
                Update u = UpdateList.GetUpdate(revision, self_updates_log_file);
                if (u == null)
                   u = new Update(revision, self_updates_log_file);
-               if (lfu.UploadLogFile(selfUpdateIniFile, VS_Log_file))
+               if (lfu.UploadLogFile(selfUpdateIniFile, logFilePath))
                {
                   u.LogFileUploaded = Update.UpdateStatus.Successful;
                   u.LogFileUploadedDate = DateTime.Now;
