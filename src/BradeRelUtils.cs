@@ -200,8 +200,7 @@ namespace BradeRel
          try
          {
             // The package base is the folder of command-line argument 2, the updates log file.
-            string basePath = Path.GetDirectoryName(Environment.GetCommandLineArgs()[2]);
-            return basePath;
+            return Path.GetDirectoryName(Environment.GetCommandLineArgs()[Constants.UPDATER_INI_ELEMENT_ID]);
          }
          catch (Exception ex)
          {
@@ -380,13 +379,11 @@ namespace BradeRel
 
       private static string GetRandomNumber()
       {
-         Random rnd;
          string randNum;
          try
          {
-            rnd = new Random();
             // Always eight digits, since Next excludes the upper bound.
-            randNum = rnd.Next(10000000, 99999999).ToString();
+            randNum = new Random().Next(10000000, 99999999).ToString();
          }
          catch (Exception ex)
          {

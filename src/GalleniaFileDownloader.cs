@@ -58,14 +58,7 @@ namespace BradeRel
                     BradeRelUtils.RunExe(downloadEXE, downloadOptions);
 
                     //Verify the file is downloaded
-                    if (VerifyFileDownloaded(targetFilePath))
-                    {
-                        return true;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    return VerifyFileDownloaded(targetFilePath);
                 }
                 else
                 {

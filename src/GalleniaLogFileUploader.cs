@@ -26,7 +26,7 @@ namespace BradeRel
                     if (update.LogFile != "" && update.LogFileUploaded != Update.UpdateStatus.Successful)
                     {
                         // The section name is returned as the revision.
-                        revision = update.Section.ToString();
+                        revision = update.Section;
                         logFilePath = update.LogFile;
                         return true;
                     }

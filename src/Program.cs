@@ -24,29 +24,28 @@ namespace BradeRel
          DateTimeFormatInfo dtfi = new DateTimeFormatInfo();
          string exeDir = Application.StartupPath;
          Log = new LogFile(Path.Combine(exeDir, @"Logs\BradeRelLog_" +
-            dtfi.GetMonthName(DateTime.Now.Month).ToString() + "_" + DateTime.Now.Year.ToString() + ".log"), true, true);
+            dtfi.GetMonthName(DateTime.Now.Month) + "_" + DateTime.Now.Year.ToString() + ".log"), true, true);
          try
          {
-            // Argument 3 doubles as the log-level source and the ini path; the other methods read
-            // it as the ini file, so both uses expect the same value. Fewer than four arguments
-            // throws here and is only logged.
-            string selfUpdateLogLevel = Environment.GetCommandLineArgs()[3];
-            UpdateUtils.SetLogLevel(Log, selfUpdateLogLevel);
+            // The self-update ini sets the log level. Fewer than four arguments throws here and is
+            // only logged.
+            string selfUpdateIniFile = Environment.GetCommandLineArgs()[Constants.URL_INI_ELEMENT_ID];
+            UpdateUtils.SetLogLevel(Log, selfUpdateIniFile);
             // Determine if we are in update-download or log-file-upload phase:
-            string s = Environment.GetCommandLineArgs()[1];
+            string action = Environment.GetCommandLineArgs()[Constants.ACTION_ELEMENT_ID];
             // Any mode letter other than d, u or r falls through and the run does nothing but
             // close the log.
-            if (s == "d") // d= Self-updater download; u= WebUtilToUpload
+            if (action == "d") // d= Self-updater download; u= WebUtilToUpload
             {
                // Download available updates:
                DownloadUpdates();
             }
-            else if (s == "u")
+            else if (action == "u")
             {
                // Upload log files:
                UploadLogFiles();
             }
-            else if (s == "r")
+            else if (action == "r")
             {
                // Download any required updates:
                DownloadRequiredUpdates();
@@ -72,13 +71,13 @@ namespace BradeRel
             Log.Log(LogLevel.Info, "Starting to check for required updates...\r\n");
             string pkgBaseOutputPath =
                BradeRelUtils.GetPkgBaseOutputPath();
-            string selfUpdateIniFile = Environment.GetCommandLineArgs()[3];
+            string selfUpdateIniFile = Environment.GetCommandLineArgs()[Constants.URL_INI_ELEMENT_ID];
             string requiredUpdates = IniUtils.ReadValue("SelfUpdate", "RequiredUpdates", selfUpdateIniFile);
             // An empty RequiredUpdates value skips all work, so only the start and finish lines
             // are logged.
             if (requiredUpdates.Length > 0)
             {
-               string self_updates_log_file = Environment.GetCommandLineArgs()[2];
+               string self_updates_log_file = Environment.GetCommandLineArgs()[Constants.UPDATER_INI_ELEMENT_ID];
                UpdateList ulr = new UpdateList(self_updates_log_file);
                // Both commas and semicolons separate entries; empty entries from doubled
                // separators are skipped below.
@@ -105,8 +104,6 @@ namespace BradeRel
                      // "Finished" line lands in the last update's log, not the monthly log.
                      Log.Close();
                      Log = new LogFile(logFile, false, true);
-                     // Here the ini path is passed as the log-level argument, unlike Main, which
-                     // passes command-line argument 3 directly.
                      UpdateUtils.SetLogLevel(Log, selfUpdateIniFile);
                      // Check if we've already downloaded the available Update:
                      string pkgInfoFile;
@@ -193,9 +190,9 @@ namespace BradeRel
          {
             Log.Log(LogLevel.Info, "Starting to check for updates...\r\n");
             string pkgBaseOutputPath = BradeRelUtils.GetPkgBaseOutputPath();
-            string selfUpdateIniFile = Environment.GetCommandLineArgs()[3];
+            string selfUpdateIniFile = Environment.GetCommandLineArgs()[Constants.URL_INI_ELEMENT_ID];
             int[] newRevisions = null;
-            string self_updates_log_file = Environment.GetCommandLineArgs()[2];
+            string self_updates_log_file = Environment.GetCommandLineArgs()[Constants.UPDATER_INI_ELEMENT_ID];
             string currentVersion = IniUtils.ReadValue("Application", "Version", selfUpdateIniFile);
             UpdateList ul = new UpdateList(self_updates_log_file);
             VnlAUV auv = new VnlAUV();
@@ -275,8 +272,8 @@ namespace BradeRel
          try
          {
             Log.Log(LogLevel.Info, "Checking for log files to upload...\r\n");
-            string selfUpdateIniFile = Environment.GetCommandLineArgs()[3];
-            string self_updates_log_file = Environment.GetCommandLineArgs()[2];
+            string selfUpdateIniFile = Environment.GetCommandLineArgs()[Constants.URL_INI_ELEMENT_ID];
+            string self_updates_log_file = Environment.GetCommandLineArgs()[Constants.UPDATER_INI_ELEMENT_ID];
             GalleniaLogFileUploader lfu = new GalleniaLogFileUploader();
             string revision = "";
             string logFilePath = "";
